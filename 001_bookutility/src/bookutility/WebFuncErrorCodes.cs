@@ -1,0 +1,14 @@
+namespace bookutility
+{
+	public enum WebFuncErrorCodes
+	{
+		WFEC_CANCELLED = 0,
+		WFEC_NET_EXCEPTION = 1,
+		WFEC_BAD_RESULT = 2,
+		WFEC_UNKNOW_WEB_RESPONSE_ERROR = 3,
+		WFEC_BAD_REQUEST_PARAM = 4,
+		WFEC_API_ID_UNEXISTING = 5,
+		WFEC_BAD_SIG_RESULT = 6,
+		WFEC_PERMISSION_DENIED = 7,
+	}
+}
