@@ -43,13 +43,13 @@ namespace WinphoneReader
 			{
 				switch (ut)
 				{
-					case DataCache.UpdateType.UPDATE_BOOK_COVER:
+					case DataCache.UpdateType.UT_DOWNCOVER:
 						if (1 == m_inDatabase)
 							BookStore.getInstance().updateBookCover(info);
 						SetBookicon();
 						break;
 
-					case DataCache.UpdateType.UPDATE_BOOK_INFO:
+					case DataCache.UpdateType.UT_GETINFO:
 						(System.Windows.Application.Current as App).Pop_Progress.Close();
 						m_bookInfo = info;
 						if (1 == m_inDatabase)

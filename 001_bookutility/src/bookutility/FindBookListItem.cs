@@ -1,9 +1,8 @@
 using System;
-using DataCache;
-using WebFunc;
+using static bookutility.DataCache;
+using static bookutility.WebFunc;
 using System.Windows;
 using System.Windows.Controls;
-using System.Windows.Ink;
 using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Media.Animation;
@@ -75,14 +74,14 @@ namespace bookutility
 			else
 			{
 				this.HasDownIcon = true;
-				DataCache.DataCache.getInstance().downloadCover(m_bookinfo.BookID);
+				DataCache.getInstance().downloadCover(m_bookinfo.BookID);
 			}
 		}
 		public void updateBookIcon()
 		{
 			ImageSource imageSource = m_bookinfo.getCoverImage();
 			if(null == imageSource)
-				m_bookicon.Source = DataCache.DataCache.getInstance().NoneBitmap;
+				m_bookicon.Source = DataCache.getInstance().NoneBitmap;
 			else
 				m_bookicon.Source = imageSource;
 		}
@@ -165,7 +164,7 @@ namespace bookutility
 			m_bookauth.Text = book.authorName;
 			m_booktype.Text = book.categoryName;
 			m_totalClick.Text = "总点击：" + book.totalClick.ToString();
-			m_bookicon.Source = DataCache.DataCache.getInstance().DownloadingBitmap;
+			m_bookicon.Source = DataCache.getInstance().DownloadingBitmap;
 		}
 
 	}

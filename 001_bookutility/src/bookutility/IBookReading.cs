@@ -1,9 +1,7 @@
-using BookStore;
+using static bookutility.BookStore;
 using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Controls;
-using System.Windows.Documents;
-using System.Windows.Ink;
 using System.Windows.Media.Animation;
 
 namespace bookutility

@@ -1,12 +1,8 @@
 using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Controls;
-using System.Windows.Documents;
-using System.Windows.Ink;
 using System.Windows.Media;
 using System.Windows.Media.Animation;
-using DataCache;
-using WebFunc;
 
 namespace bookutility
 {

@@ -5,7 +5,7 @@ using System.Windows.Media;
 using System.Windows.Input;
 using System.Collections.Generic;
 
-using bookutility.BookStoreImpl;
+using static bookutility.BookStoreImpl;
 
 namespace WinphoneReader
 {

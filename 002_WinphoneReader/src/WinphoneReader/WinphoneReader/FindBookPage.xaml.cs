@@ -86,7 +86,7 @@ namespace WinphoneReader
         {
             switch (ut)
             {
-                case DataCache.UpdateType.UT_FINDBOOK:
+                case DataCache.UpdateType.UT_SEARCH:
                     (Application.Current as App).Pop_Progress.Close();
                     if (-1 == param) MessageBox.Show("无符合条件的结果！");
                     else
@@ -102,7 +102,7 @@ namespace WinphoneReader
                         }
                     }
                     break;
-                case DataCache.UpdateType.UT_BOOKICON:
+                case DataCache.UpdateType.UT_DOWNCOVER:
                     m_findlist.updateBookIcon(info.BookID);
                     break;
             }

@@ -24,20 +24,17 @@ namespace WinphoneReader
             string msg;
             switch (errcode)
             {
-                case WebFuncErrorCodes.ERROR_NET_TIMEOUT:
-                case WebFuncErrorCodes.ERROR_NET_LOSE:
-                case WebFuncErrorCodes.ERROR_HTTP_ERROR:
+                case WebFuncErrorCodes.WFEC_NET_EXCEPTION:
+                case WebFuncErrorCodes.WFEC_UNKNOW_WEB_RESPONSE_ERROR:
                     msg = "获取数据失败，请检查网络连接!";
                     break;
 
-                case WebFuncErrorCodes.ERROR_STORE_FORBIDDEN:
-                case WebFuncErrorCodes.ERROR_STORE_UNLOGIN:
-                case WebFuncErrorCodes.ERROR_STORE_NEED_CHARGE_CHAPTER:
+                case WebFuncErrorCodes.WFEC_PERMISSION_DENIED:
                     msg = "用户权限不够!";
                     break;
 
-                case WebFuncErrorCodes.ERROR_BACKEND_ERROR:
-                case WebFuncErrorCodes.ERROR_BACKEND_STREAM_ERROR:
+                case WebFuncErrorCodes.WFEC_BAD_RESULT:
+                case WebFuncErrorCodes.WFEC_BAD_SIG_RESULT:
                     msg = "获取数据失败，请稍后重试!";
                     break;
 

@@ -8,7 +8,7 @@ using bookutility;
 
 namespace WinphoneReader
 {
-    using bookutility.BookStoreImpl;
+    using static bookutility.BookStoreImpl;
     using System;
     using System.Windows.Navigation;
 

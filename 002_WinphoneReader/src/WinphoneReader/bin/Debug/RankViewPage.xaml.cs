@@ -3,11 +3,9 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Navigation;
 using System.Windows.Media.Animation;
-using System.Windows.Resources;
 using System.Collections.Generic;
 using bookutility;
 using Microsoft.Phone.Controls;
-using Microsoft.Phone.Info;
 using Microsoft.Phone.Shell;
 
 namespace WinphoneReader
@@ -87,7 +85,7 @@ namespace WinphoneReader
 
             switch (ut)
             {
-                case bookutility.DataCache.UpdateType.RankHot:
+                case bookutility.DataCache.UpdateType.UT_RANKINFO:
                     if (bookutility.DataCache.rankhotnames[TypeIndex].categoryid == param)
                     {
                         ((App)(Application.Current)).Pop_Progress.Close();
@@ -98,7 +96,7 @@ namespace WinphoneReader
                         }
                     }
                     break;
-                case bookutility.DataCache.UpdateType.BookIconUpdate:
+                case bookutility.DataCache.UpdateType.UT_DOWNCOVER:
                     this.m_findlist.updateBookIcon(info.BookID);
                     break;
             }

@@ -4,7 +4,6 @@ using System.Linq;
 using bookutility;
 using Microsoft.Phone.Controls;
 using System.Windows;
-using System.Windows.Ink;
 using System.Windows.Controls;
 using System.Windows.Media;
 using System.Windows.Media.Animation;

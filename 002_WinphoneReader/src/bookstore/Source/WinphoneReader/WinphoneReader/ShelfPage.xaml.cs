@@ -2,12 +2,10 @@ using System;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
-using System.Windows.Ink;
 using System.Windows.Media;
 using System.Windows.Media.Animation;
 using bookutility;
 using WinphoneReader;
-using Microsoft.Phone;
 using Microsoft.Phone.Shell;
 using System.Text;
 using Microsoft.Phone.Controls;
@@ -483,7 +481,7 @@ namespace WinphoneReader
             string str;
             switch(ctype)
             {
-                case BookStatusChangeType.Pg:
+                case BookStatusChangeType.BSCT_UPDATE_RUNNING:
                 {
                     StringBuilder sb = new StringBuilder();
                     if (current >= count)
@@ -507,7 +505,7 @@ namespace WinphoneReader
                 }
                 break;
 
-                case BookStatusChangeType.End:
+                case BookStatusChangeType.BSCT_UPDATE_DONE:
                 {
                     switch(count)
                     {
@@ -537,7 +535,7 @@ namespace WinphoneReader
                 }
                 break;
 
-                case BookStatusChangeType.Start:
+                case BookStatusChangeType.BSCT_ALL_CHAPTER_COUNT:
                 break;
             }
         }

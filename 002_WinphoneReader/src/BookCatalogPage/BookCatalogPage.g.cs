@@ -1,0 +1,20 @@
+// Windows Phone 的编译为 BookCatalogPage.xaml 生成的部分：x:Name 字段与 InitializeComponent
+
+namespace WinphoneReader
+{
+    public partial class BookCatalogPage : Microsoft.Phone.Controls.PhoneApplicationPage
+    {
+        internal System.Windows.Controls.Grid LayoutRoot;
+
+        private bool _contentLoaded;
+
+        public void InitializeComponent()
+        {
+            if (_contentLoaded)
+                return;
+            _contentLoaded = true;
+            System.Windows.Application.LoadComponent(this, new System.Uri("/WinphoneReader;component/BookCatalogPage.xaml", System.UriKind.Relative));
+            this.LayoutRoot = ((System.Windows.Controls.Grid)(this.FindName("LayoutRoot")));
+        }
+    }
+}
