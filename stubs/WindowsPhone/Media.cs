@@ -126,13 +126,23 @@ namespace System.Windows.Media.Imaging
 
         public int[] Pixels { get { return m_pixels ?? (m_pixels = new int[PixelWidth * PixelHeight]); } }
 
+        // 文字的样式与画布的底色，屏幕印在一页之首
+        internal string m_style = "";
+        internal string m_background = "";
+
         public void Render(UIElement element, Transform transform)
         {
+            if (element is Panel && ((Panel)element).Background is SolidColorBrush)
+                m_background = Hex(((SolidColorBrush)((Panel)element).Background).Color);
             TextBlock text = element as TextBlock;
             if (null == text) return;
             Point at = null == transform ? new Point() : transform.Transform(new Point());
             m_lines.Add(new KeyValuePair<Point, string>(at, text.Text));
+            m_style = text.FontSize + " " + (null == text.FontFamily ? "" : text.FontFamily.Source + " ") + (text.FontWeight.Weight > 400 ? "Bold" : "Normal")
+                + (text.Foreground is SolidColorBrush ? " " + Hex(((SolidColorBrush)text.Foreground).Color) : "");
         }
+
+        static string Hex(Color c) { return "#" + c.A.ToString("X2") + c.R.ToString("X2") + c.G.ToString("X2") + c.B.ToString("X2"); }
 
         public void Invalidate() { }
     }

@@ -316,7 +316,7 @@ namespace WindowsPhone
             if (e is Panorama)
             {
                 Panorama p = (Panorama)e;
-                sb.AppendLine("panorama " + Describe(p.Background) + ":" + string.Join("", p.Items.OfType<PanoramaItem>().Select(i => " " + (i == p.SelectedItem ? "[" + Text(i.Header) + "]" : Text(i.Header)))));
+                sb.AppendLine("panorama" + (null == p.Background ? "" : " " + Describe(p.Background)) + ":" + string.Join("", p.Items.OfType<PanoramaItem>().Select(i => " " + (i == p.SelectedItem ? "[" + Text(i.Header) + "]" : Text(i.Header)))));
                 if (p.SelectedItem is UIElement) Print((UIElement)p.SelectedItem, sb);
                 return;
             }
@@ -347,7 +347,7 @@ namespace WindowsPhone
 
         static string Describe(UIElement e)
         {
-            if (e is TextBlock) return ((TextBlock)e).Text;
+            if (e is TextBlock) return ((TextBlock)e).Text + (e.m_parent is Border && Colors.Red.Equals((((Border)e.m_parent).BorderBrush as SolidColorBrush)?.Color) ? " *" : ""); // 红框：选中的一项
             if (e is TextBox) return "[" + ((FrameworkElement)e).Name + ": " + ((TextBox)e).Text + "_]";
             if (e is ToggleSwitch) return Text(((ToggleSwitch)e).Header) + ": " + (true == ((ToggleSwitch)e).IsChecked ? "开" : "关");
             if (e is ContentControl && !(((ContentControl)e).Content is UIElement) && !(e is PanoramaItem))
@@ -366,7 +366,7 @@ namespace WindowsPhone
             WriteableBitmap bmp = source as WriteableBitmap;
             if (null == bmp) return "";
             if (0 == bmp.m_lines.Count) return "<bitmap " + bmp.PixelWidth + "x" + bmp.PixelHeight + ">";
-            return string.Join(Environment.NewLine, bmp.m_lines.Select(l => "│ " + l.Value));
+            return "┌ " + bmp.m_style + " on " + bmp.m_background + Environment.NewLine + string.Join(Environment.NewLine, bmp.m_lines.Select(l => "│ " + l.Value));
         }
     }
 }

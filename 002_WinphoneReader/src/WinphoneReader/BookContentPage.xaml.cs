@@ -149,11 +149,18 @@ namespace WinphoneReader
                 m_mainBarBtns[3].IconUri = new Uri("/Images/ctic4.png", UriKind.RelativeOrAbsolute);
                 m_mainBarBtns[3].Text = "亮 度";
                 m_mainBarBtns[3].Click += new EventHandler(btnLight_Click);
+
+                m_menuItems = new ApplicationBarMenuItem[1];
+                m_menuItems[0] = new ApplicationBarMenuItem();
+                m_menuItems[0].Text = "其他设置";
+                m_menuItems[0].Click += new EventHandler(btnOtherSetting_Click);
             }
             foreach (var btn in m_mainBarBtns)
             {
                 this.ApplicationBar.Buttons.Add(btn);
             }
+            foreach (ApplicationBarMenuItem mi in m_menuItems)
+                this.ApplicationBar.MenuItems.Add(mi);
 
         }
 
@@ -369,7 +376,7 @@ namespace WinphoneReader
                 if (m_reading.getBookView().newbook || m_reading.getBookView().reading)
                 {
                     m_textPaging.SetCurrentPagePos(m_reading.getBookView().readPos);
-                    m_reading.updateCurrentReadStatus(0);
+                    m_reading.updateCurrentReadStatus(m_textPaging.GetCurrentPageStartPos());
                 }
                 else
                     m_textPaging.SetCurrentPagePosToEnd();
