@@ -51,7 +51,7 @@ namespace WindowsPhone
         // 结束应用：当前页离开，PhoneApplicationService.Closing
         public static void Quit()
         {
-            if (Ended) return;
+            if (Ended || null == Frame) return;
             Ended = true;
             PhoneApplicationPage page = Page;
             if (null != page)
