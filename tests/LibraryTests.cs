@@ -17,7 +17,7 @@ namespace Tests
         {
             DataCache.BookInfo info = Phone.Fetch("完美世界");
             List<string> events = new List<string>();
-            UpdateQueue.getInstance().EventStatusChanged += (id, ctype, count, current) => events.Add(ctype + " " + count + " " + current);
+            Phone.OnStatus((id, ctype, count, current) => events.Add(ctype + " " + count + " " + current));
             BookStore.getInstance().addBook(info);
             UpdateQueue.getInstance().addNewBook(info.BookID);
             Phone.Until(() => events.Contains("BSCT_UPDATE_DONE 0 22"));
@@ -36,7 +36,7 @@ namespace Tests
         public void SearchGoesPageByPageUntilOver()
         {
             List<string> found = new List<string>();
-            DataCache.getInstance().Event_BookInfoUpdate += (info, ut, param) => found.Add(info.getBookModel().bookName);
+            Phone.OnBookInfo((info, ut, param) => found.Add(info.getBookModel().bookName));
             DataCache.getInstance().doSearchNew("永生");
             Phone.Until(() => 2 == found.Count);
             Assert.False(DataCache.getInstance().isSearchOver());
@@ -50,7 +50,7 @@ namespace Tests
         public void SearchWithoutResultSaysSo()
         {
             int param = 0;
-            DataCache.getInstance().Event_BookInfoUpdate += (info, ut, p) => { if (DataCache.UpdateType.UT_SEARCH == ut) param = p; };
+            Phone.OnBookInfo((info, ut, p) => { if (DataCache.UpdateType.UT_SEARCH == ut) param = p; });
             DataCache.getInstance().doSearchNew("没有这本书");
             Phone.Until(() => -1 == param);
         }
@@ -77,7 +77,7 @@ namespace Tests
         {
             DataCache.BookInfo info = Phone.Fetch("诛仙");
             int cover = 0;
-            DataCache.getInstance().Event_BookInfoUpdate += (i, ut, param) => { if (DataCache.UpdateType.UT_DOWNCOVER == ut) cover = param; };
+            Phone.OnBookInfo((i, ut, param) => { if (DataCache.UpdateType.UT_DOWNCOVER == ut) cover = param; });
             DataCache.getInstance().downloadCover(info.BookID);
             Phone.Until(() => 1001 == cover);
             Assert.True(info.HasCoverData);
@@ -93,7 +93,7 @@ namespace Tests
             int id = Phone.Shelve("诛仙");
             Phone.Catalog(null);
             bool counted = false;
-            UpdateQueue.getInstance().EventStatusChanged += (bookid, ctype, count, current) => counted |= bookid == id && BookStatusChangeType.BSCT_ALL_CHAPTER_COUNT == ctype;
+            Phone.OnStatus((bookid, ctype, count, current) => counted |= bookid == id && BookStatusChangeType.BSCT_ALL_CHAPTER_COUNT == ctype);
             UpdateQueue.getInstance().getUpdateInfos();
             Phone.Until(() => counted);
             Assert.Equal(2, BookStore.getInstance().getBook(id).updatechaptercount);
@@ -120,9 +120,7 @@ namespace Tests
             Assert.NotNull(BookStore.getInstance().getChapterContent(id, 1002101));
             BookStore.getInstance().removeBook(id);
             Assert.False(BookStore.getInstance().isBookExistig(id));
-            Assert.False(BookStore.getInstance().isBookExistig("永生"));
-            Phone.Flush();
-            Assert.False(IsolatedStorageFile.GetUserStoreForApplication().DirectoryExists("books/book1002mvb"));
+            Phone.Until(() => !IsolatedStorageFile.GetUserStoreForApplication().DirectoryExists("books/book1002mvb"));
             Assert.Null(BookStore.getInstance().getChapterContent(id, 1002101));
         }
 

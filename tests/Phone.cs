@@ -1,5 +1,6 @@
 // 测试的手机：进程内的书站替身，先清空的独立存储，每个测试一个新启动的 App，命令与控制台的相同
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.IO.IsolatedStorage;
 using System.Linq;
@@ -37,11 +38,28 @@ namespace Tests
             return port;
         }
 
+        static readonly List<Action> s_unsubscribe = new List<Action>();
+
+        // 测试在单例上挂的处理函数，Reset 时取下
+        public static void OnBookInfo(DataCache.OnDataCacheBookInfoUpdate h)
+        {
+            DataCache.getInstance().Event_BookInfoUpdate += h;
+            s_unsubscribe.Add(() => DataCache.getInstance().Event_BookInfoUpdate -= h);
+        }
+
+        public static void OnStatus(OnUpdateQueueBookStatusChanged h)
+        {
+            UpdateQueue.getInstance().EventStatusChanged += h;
+            s_unsubscribe.Add(() => UpdateQueue.getInstance().EventStatusChanged -= h);
+        }
+
         // 回到初始：前一个应用结束，书架清空，阅读设置为缺省，书站的目录复原（edit 可改动它）
         public static void Reset(Action<JsonNode> edit = null)
         {
             PhoneHost.Quit();
             PhoneHost.Wait(0.1);
+            s_unsubscribe.ForEach(u => u());
+            s_unsubscribe.Clear();
             WebFunc.ServerUrl = Server.Url;
             UpdateQueue.getInstance().stopUpdateAll();
             Flush();
@@ -104,6 +122,12 @@ namespace Tests
 
         public static string Screen { get { return PhoneHost.Screen(); } }
 
+        // 等到屏幕上出现这些文字（它们来自书站的应答时）
+        public static void See(params string[] texts)
+        {
+            Until(() => texts.All(Screen.Contains));
+        }
+
         public static string Tray
         {
             get
@@ -120,10 +144,9 @@ namespace Tests
         {
             DataCache.BookInfo found = null;
             DataCache.OnDataCacheBookInfoUpdate h = (info, ut, param) => { if (DataCache.UpdateType.UT_GETINFO == ut && name == info.getBookModel().bookName) found = info; };
-            DataCache.getInstance().Event_BookInfoUpdate += h;
+            OnBookInfo(h);
             DataCache.getInstance().doGetBookInfo(name);
             Until(() => null != found);
-            DataCache.getInstance().Event_BookInfoUpdate -= h;
             return found;
         }
 
@@ -133,11 +156,10 @@ namespace Tests
             DataCache.BookInfo info = Fetch(name);
             bool done = false;
             OnUpdateQueueBookStatusChanged h = (id, ctype, count, current) => { if (id == info.BookID && BookStatusChangeType.BSCT_UPDATE_DONE == ctype) done = true; };
-            UpdateQueue.getInstance().EventStatusChanged += h;
+            OnStatus(h);
             BookStore.getInstance().addBook(info);
             UpdateQueue.getInstance().addNewBook(info.BookID);
             Until(() => done);
-            UpdateQueue.getInstance().EventStatusChanged -= h;
             return info.BookID;
         }
     }

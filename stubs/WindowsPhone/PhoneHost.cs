@@ -316,7 +316,7 @@ namespace WindowsPhone
             if (e is Panorama)
             {
                 Panorama p = (Panorama)e;
-                sb.AppendLine("panorama" + (null == p.Background ? "" : " " + Describe(p.Background)) + ":" + string.Join("", p.Items.OfType<PanoramaItem>().Select(i => " " + (i == p.SelectedItem ? "[" + Text(i.Header) + "]" : Text(i.Header)))));
+                sb.AppendLine(("panorama " + Describe(p.Background)).Trim() + ":" + string.Join("", p.Items.OfType<PanoramaItem>().Select(i => " " + (i == p.SelectedItem ? "[" + Text(i.Header) + "]" : Text(i.Header)))));
                 if (p.SelectedItem is UIElement) Print((UIElement)p.SelectedItem, sb);
                 return;
             }

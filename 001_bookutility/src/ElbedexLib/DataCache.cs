@@ -499,7 +499,7 @@ namespace bookutility
 
         private void careWebFuncError()
         {
-            m_webfunc.EventError += new OnWebFuncRequestError(this.OnWebFuncRequestError);
+            m_webfunc.addEventError(new OnWebFuncRequestError(this.OnWebFuncRequestError));
         }
 
         private void OnWebFuncRequestError(WebFuncErrorCodes errcode)
