@@ -107,11 +107,6 @@ namespace System.Windows.Threading
             lock (m_lock) return m_items.Count > 0 && m_items[0].Due <= DateTime.UtcNow + span;
         }
 
-        internal void Clear()
-        {
-            lock (m_lock) m_items.Clear();
-        }
-
         // 运行一个到期的条目；最多等 wait 那么久，没有则返回 false
         internal bool RunOne(TimeSpan wait)
         {

@@ -254,13 +254,6 @@ namespace System.Windows
         public IList States { get; private set; }
         public VisualState CurrentState { get; private set; }
         public event EventHandler<VisualStateChangedEventArgs> CurrentStateChanged;
-
-        internal void GoTo(string state)
-        {
-            VisualState old = CurrentState;
-            CurrentState = States.Cast<VisualState>().First(s => s.Name == state);
-            CurrentStateChanged?.Invoke(this, new VisualStateChangedEventArgs { OldState = old, NewState = CurrentState });
-        }
     }
 
     public static class VisualStateManager
