@@ -154,7 +154,8 @@ namespace BookServer
                 case "chapterlist":
                 {
                     List<KeyValuePair<Tome, Chapter>> chapters = Find(catalog, q).Chapters();
-                    int last = chapters.FindIndex(c => c.Value.chapterId == Int(q["lastchapterid"]));
+                    int lastchapterid = Int(q["lastchapterid"]);
+                    int last = chapters.FindIndex(c => c.Value.chapterId == lastchapterid);
                     if (last < 0) throw new BadParam();
                     List<object> after = chapters.Select((c, i) => Chapter(c, i + 1)).Skip(last + 1).Take(ChapterListMax).ToList();
                     return 0 == after.Count ? null : after;
@@ -166,10 +167,11 @@ namespace BookServer
                     {
                         string[] pair = item.Split(':');
                         if (2 != pair.Length) throw new BadParam();
-                        Book book = catalog.books.FirstOrDefault(b => b.bookId == Int(pair[0]));
+                        int bookid = Int(pair[0]), lastchapterid = Int(pair[1]);
+                        Book book = catalog.books.FirstOrDefault(b => b.bookId == bookid);
                         if (null == book) continue;
                         List<KeyValuePair<Tome, Chapter>> chapters = book.Chapters();
-                        int last = chapters.FindIndex(c => c.Value.chapterId == Int(pair[1]));
+                        int last = chapters.FindIndex(c => c.Value.chapterId == lastchapterid);
                         infos.Add(new { bookId = book.bookId, isHasUpdate = last < chapters.Count - 1 });
                     }
                     return infos;

@@ -248,11 +248,9 @@ namespace System.Windows
         {
             Name = name;
             States = states.Select(s => new VisualState { Name = s }).ToList();
-            CurrentState = (VisualState)States[States.Count - 1];
         }
         public string Name { get; private set; }
         public IList States { get; private set; }
-        public VisualState CurrentState { get; private set; }
         public event EventHandler<VisualStateChangedEventArgs> CurrentStateChanged;
     }
 

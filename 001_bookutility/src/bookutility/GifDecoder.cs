@@ -20,9 +20,9 @@ namespace bookutility
             ImageResult image = ImageResult.FromStream(stream, ColorComponents.RedGreenBlueAlpha);
             WriteableBitmap bmp = new WriteableBitmap(image.Width, image.Height);
             int[] pixels = bmp.Pixels;
+            byte[] d = image.Data;
             for (int i = 0; i < pixels.Length; i++)
             {
-                byte[] d = image.Data;
                 pixels[i] = (d[4 * i + 3] << 24) | (d[4 * i] << 16) | (d[4 * i + 1] << 8) | d[4 * i + 2];
             }
             return bmp;
