@@ -236,7 +236,7 @@ namespace Tests
             Phone.Do("type keywordText 没有这本书", "tap 搜索");
             Phone.Until(() => PhoneHost.Messages.Count > 0);
             Assert.Equal("无符合条件的结果！", PhoneHost.Messages.Single());
-            Phone.Do("back", "type keywordText  ", "tap 搜索");
+            Phone.Do("back", "type keywordText  ", "tap buttonSearch");
             Assert.IsType<MainPage>(PhoneHost.Page);
         }
 
