@@ -26,8 +26,7 @@ namespace System.Windows.Input
         // 点按的位置：目标元素的中心，换算到 relativeTo 之中
         public Point GetPosition(UIElement relativeTo)
         {
-            Point other = null == relativeTo ? new Point() : relativeTo.Offset();
-            return new Point(Position.X - other.X, Position.Y - other.Y);
+            return UIElement.Within(relativeTo, Position);
         }
     }
 
@@ -54,8 +53,7 @@ namespace System.Windows.Input
 
         public TouchPointCollection GetTouchPoints(UIElement relativeTo)
         {
-            Point other = null == relativeTo ? new Point() : relativeTo.Offset();
-            return new TouchPointCollection { new TouchPoint(m_action, new Point(m_position.X - other.X, m_position.Y - other.Y)) };
+            return new TouchPointCollection { new TouchPoint(m_action, UIElement.Within(relativeTo, m_position)) };
         }
     }
     public delegate void TouchFrameEventHandler(object sender, TouchFrameEventArgs e);

@@ -173,10 +173,17 @@ namespace System.Windows
             return new Point(x, y);
         }
 
+        // 页面中的点换算到 relativeTo 之中；relativeTo 为空时不变
+        internal static Point Within(UIElement relativeTo, Point point)
+        {
+            Point other = null == relativeTo ? new Point() : relativeTo.Offset();
+            return new Point(point.X - other.X, point.Y - other.Y);
+        }
+
         public GeneralTransform TransformToVisual(UIElement visual)
         {
-            Point me = Offset(), other = null == visual ? new Point() : visual.Offset();
-            return new TranslateTransform { X = me.X - other.X, Y = me.Y - other.Y };
+            Point at = Within(visual, Offset());
+            return new TranslateTransform { X = at.X, Y = at.Y };
         }
 
         public void UpdateLayout()
