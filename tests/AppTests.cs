@@ -32,6 +32,11 @@ namespace Tests
             Assert.Contains("<武侠仙侠.png>", Phone.Screen);
             Phone.Do("swipe 2");
             Assert.Contains("[诛仙]", Phone.Screen);
+
+            // 从墓碑状态恢复：Launching 不再运行
+            PhoneHost.Quit(true);
+            PhoneHost.Start(new App(), "/MainPage.xaml", true);
+            Assert.Contains("<stat_new.png>  诛仙  2", Phone.Screen);
         }
 
         [Fact]

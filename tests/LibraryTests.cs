@@ -176,6 +176,14 @@ namespace Tests
             reading.setBook(info.BookID);
             Assert.Equal(new[] { 60, 70 }, reading.getTomes().Select(t => reading.getChapterList(t).Count));
             Assert.Equal("第七章", reading.setCurrentChapter(7).chapterName);
+
+            // 已存下的章节改了名，再存时文件里也改
+            chapters[6].chapterName = "第柒章";
+            BookStore.getInstance().setBookChapters(info.BookID, chapters.GetRange(6, 1));
+            Phone.Flush();
+            reading = BookStore.getInstance().createBookReading();
+            reading.setBook(info.BookID);
+            Assert.Equal("第柒章", reading.setCurrentChapter(7).chapterName);
         }
 
         [Fact]

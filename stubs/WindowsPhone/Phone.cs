@@ -238,7 +238,7 @@ namespace Microsoft.Phone.Shell
 
     public sealed class LaunchingEventArgs : EventArgs { }
     public sealed class ClosingEventArgs : EventArgs { }
-    public sealed class ActivatedEventArgs : EventArgs { }
+    public sealed class ActivatedEventArgs : EventArgs { public bool IsApplicationInstancePreserved { get; internal set; } }
     public sealed class DeactivatedEventArgs : EventArgs { }
 
     public class PhoneApplicationService
@@ -253,6 +253,8 @@ namespace Microsoft.Phone.Shell
 
         internal void RaiseLaunching() { Launching?.Invoke(this, new LaunchingEventArgs()); }
         internal void RaiseClosing() { Closing?.Invoke(this, new ClosingEventArgs()); }
+        internal void RaiseActivated() { Activated?.Invoke(this, new ActivatedEventArgs()); }
+        internal void RaiseDeactivated() { Deactivated?.Invoke(this, new DeactivatedEventArgs()); }
     }
 }
 

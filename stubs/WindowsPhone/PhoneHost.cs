@@ -34,8 +34,8 @@ namespace WindowsPhone
         public static PhoneApplicationPage Page { get { return null == Frame ? null : Frame.Content as PhoneApplicationPage; } }
         public static ContextMenu OpenMenu { get { return null != s_menu && s_menu.IsOpen ? s_menu : null; } }
 
-        // 手机的一方：引发 Launching，导航到起始页
-        public static void Start(Application app, string uri)
+        // 手机的一方：引发 Launching（从墓碑状态恢复时是 Activated），导航到起始页
+        public static void Start(Application app, string uri, bool tombstoned = false)
         {
             Ended = false;
             s_menu = null;
@@ -43,13 +43,14 @@ namespace WindowsPhone
             Messages.Clear();
             Browsed.Clear();
             System.Windows.Input.Touch.Reset();
-            PhoneApplicationService.Current.RaiseLaunching();
+            if (tombstoned) PhoneApplicationService.Current.RaiseActivated();
+            else PhoneApplicationService.Current.RaiseLaunching();
             Frame.Navigate(new Uri(uri, UriKind.Relative));
             Wait();
         }
 
-        // 结束应用：当前页离开，PhoneApplicationService.Closing
-        public static void Quit()
+        // 结束应用：当前页离开，PhoneApplicationService.Closing（进入墓碑状态时是 Deactivated）
+        public static void Quit(bool tombstone = false)
         {
             if (Ended || null == Frame) return;
             Ended = true;
@@ -59,7 +60,8 @@ namespace WindowsPhone
                 page.NavigatedFrom(new System.Windows.Navigation.NavigationEventArgs(Frame.CurrentSource, System.Windows.Navigation.NavigationMode.Back, null));
                 page.SetLoaded(false);
             }
-            PhoneApplicationService.Current.RaiseClosing();
+            if (tombstone) PhoneApplicationService.Current.RaiseDeactivated();
+            else PhoneApplicationService.Current.RaiseClosing();
         }
 
         // 让调度器跑到安静：settle 秒内没有新条目，且一秒内没有到期的动画

@@ -94,6 +94,7 @@ namespace bookutility
                             i.chapterName = info.chapterName;
                             i.ordernum = info.ordernum;
                             i.tomeId = info.tomeId;
+                            v.Value.modified = true;
                             return true;
                         }
                     }

@@ -88,6 +88,9 @@ namespace WinphoneReader
 		// This code will not execute when the application is first launched
 		private void Application_Activated(object sender, ActivatedEventArgs e)
 		{
+			// 从墓碑状态恢复时 Launching 没有运行，资源要同样准备
+			if (!e.IsApplicationInstancePreserved)
+				Application_Launching(sender, null);
 		}
 
 		// Code to execute when the application is deactivated (sent to background)
