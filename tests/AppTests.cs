@@ -1,4 +1,4 @@
-// 应用（002_WinphoneReader）的启动与页面导航
+// 应用（WinphoneReader）的启动与页面导航
 using System;
 using System.Linq;
 using bookutility;

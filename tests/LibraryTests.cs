@@ -1,4 +1,4 @@
-// 库（001_bookutility）：书架存储、更新队列、Web 数据缓存与 WebFunc，对着进程内的书站替身
+// 库（bookutility）：书架存储、更新队列、Web 数据缓存与 WebFunc，对着进程内的书站替身
 using System.Collections.Generic;
 using System.IO.IsolatedStorage;
 using System.Linq;
