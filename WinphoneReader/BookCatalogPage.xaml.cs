@@ -54,15 +54,15 @@ namespace WinphoneReader
             LayoutRoot.Children.Add(m_listbox);
 
             //显示目录个数
-            TextBlock global = new TextBlock();
-            global.Text = "1";
-            global.Foreground = new SolidColorBrush(Colors.White);
-            global.FontSize = 20;
-            global.Margin = new Thickness(420, 70, 20, 0);
-            global.HorizontalAlignment = HorizontalAlignment.Right;
-            global.VerticalAlignment = VerticalAlignment.Top;
+            TextBlock firstText = new TextBlock();
+            firstText.Text = "1";
+            firstText.Foreground = new SolidColorBrush(Colors.White);
+            firstText.FontSize = 20;
+            firstText.Margin = new Thickness(420, 70, 20, 0);
+            firstText.HorizontalAlignment = HorizontalAlignment.Right;
+            firstText.VerticalAlignment = VerticalAlignment.Top;
 
-            LayoutRoot.Children.Add(global);
+            LayoutRoot.Children.Add(firstText);
 
             m_countText.Text = "1";
             m_countText.Foreground = (Application.Current as App).ForegroundBrush;
@@ -78,7 +78,7 @@ namespace WinphoneReader
             m_slider.Margin = new Thickness(0, 70, 0, 5);
             m_slider.HorizontalAlignment = HorizontalAlignment.Right;
             m_slider.Background = new SolidColorBrush(Colors.Red);
-            m_slider.Foreground = new SolidColorBrush(Color.FromArgb(RowHeight, 200, 200, 200));
+            m_slider.Foreground = new SolidColorBrush(Color.FromArgb(50, 200, 200, 200));
             m_slider.ManipulationStarted += new EventHandler<System.Windows.Input.ManipulationStartedEventArgs>(OnSliderManipulationStarted);
             m_slider.ManipulationCompleted += new EventHandler<System.Windows.Input.ManipulationCompletedEventArgs>(OnSliderManipulationCompleted);
             m_slider.Tap += new EventHandler<System.Windows.Input.GestureEventArgs>(OnSliderTap);

@@ -234,8 +234,8 @@ namespace WinphoneReader
                 ShowTopBarChapterName();
                 return null;
             }
-            string contentType = bookutility.BookStore.getInstance().getChapterContent(m_reading.getBookView().bookid, info_last.chapterId);
-            return InsertChapterNameToContent(info_last.chapterName, contentType);
+            string chapterContent = bookutility.BookStore.getInstance().getChapterContent(m_reading.getBookView().bookid, info_last.chapterId);
+            return InsertChapterNameToContent(info_last.chapterName, chapterContent);
         }
 
         public string GetNextChapter()
@@ -249,8 +249,8 @@ namespace WinphoneReader
                 ShowTopBarChapterName();
                 return null;
             }
-            string contentType = bookutility.BookStore.getInstance().getChapterContent(m_reading.getBookView().bookid, info_next.chapterId);
-            return InsertChapterNameToContent(info_next.chapterName, contentType);
+            string chapterContent = bookutility.BookStore.getInstance().getChapterContent(m_reading.getBookView().bookid, info_next.chapterId);
+            return InsertChapterNameToContent(info_next.chapterName, chapterContent);
         }
 
         private void btnCatalog_Click(object sender, EventArgs e)
@@ -302,7 +302,7 @@ namespace WinphoneReader
             int bookid = -1;
             int chapterid = -1;
             bookutility.BookStore.StoreChapterInfo chapterInfo = null;
-            string contentType = null;
+            string chapterContent = null;
 
             IDictionary<string, string> QueryString = NavigationContext.QueryString;
 
@@ -332,8 +332,8 @@ namespace WinphoneReader
                 else
                 {
                     chapterInfo = m_reading.getCurrentStoreChapterInfo();
-                    contentType = bookutility.BookStore.getInstance().getChapterContent(bookid, chapterInfo.chapterId);
-                    m_textPaging.ContentString = InsertChapterNameToContent(chapterInfo.chapterName, contentType);
+                    chapterContent = bookutility.BookStore.getInstance().getChapterContent(bookid, chapterInfo.chapterId);
+                    m_textPaging.ContentString = InsertChapterNameToContent(chapterInfo.chapterName, chapterContent);
                     m_textPaging.MakePages();
                     m_textPaging.SetCurrentPagePos(0);
                     m_textPaging.DrawCurrentPage();
@@ -370,8 +370,8 @@ namespace WinphoneReader
                     m_reading.getBookView().readPos = 0;
                 }
 
-                contentType = bookutility.BookStore.getInstance().getChapterContent(bookid, chapterInfo.chapterId);
-                m_textPaging.ContentString = InsertChapterNameToContent(chapterInfo.chapterName, contentType);
+                chapterContent = bookutility.BookStore.getInstance().getChapterContent(bookid, chapterInfo.chapterId);
+                m_textPaging.ContentString = InsertChapterNameToContent(chapterInfo.chapterName, chapterContent);
                 m_textPaging.MakePages();
                 if (m_reading.getBookView().newbook || m_reading.getBookView().reading)
                 {

@@ -101,13 +101,13 @@ namespace WinphoneReader
             Items.Add(panel);
             m_bookcount++;
         }
-        public bool removeBook(int m_bookid)
+        public bool removeBook(int bookid)
         {
             foreach (StackPanel panel in Items)
             {                
                 foreach (BookIconItem book in panel.Children)
                 {
-                    if (book.BookInfo().bookid == m_bookid)
+                    if (book.BookInfo().bookid == bookid)
                     {
                         m_bookcount--;
                         return panel.Children.Remove(book);

@@ -77,11 +77,11 @@ namespace WinphoneReader
         {
             Items.Add(book);
         }
-        public bool removeBook(int m_bookid)
+        public bool removeBook(int bookid)
         {
             foreach (BookListItem book in Items)
             {
-                if (book.BookInfo().bookid == m_bookid)
+                if (book.BookInfo().bookid == bookid)
                     return Items.Remove(book);
             }
             return false;

@@ -73,7 +73,7 @@ namespace WinphoneReader
                 border.Margin = new Thickness(5, 0, 0, 5);
                 border.Background = new SolidColorBrush(Color.FromArgb(160, 200, 200, 200));
                 border.Tag = i;
-                border.Tap += OnFontWeightTap;
+                border.Tap += OnFlipTypeTap;
 
                 TextBlock t = new TextBlock();
                 t.Margin = new Thickness(30, 0, 30, 0);
@@ -96,7 +96,7 @@ namespace WinphoneReader
             m_parent.HighlightSelectedItem(m_selectedFlipType, panelFliptypes);
         }
 
-        public void OnFontWeightTap(object sender, System.Windows.Input.GestureEventArgs e)
+        public void OnFlipTypeTap(object sender, System.Windows.Input.GestureEventArgs e)
         {
             Border b = (Border)sender;
             m_selectedFlipType = (int)(b.Tag);

@@ -107,7 +107,7 @@ namespace WinphoneReader
                 this.ColumnDefinitions.Add(def);
             }
 
-             SolidColorBrush m_white = new SolidColorBrush(Colors.White);
+             SolidColorBrush white = new SolidColorBrush(Colors.White);
 
              m_items = new Button[KeywordsCount];
 
@@ -119,7 +119,7 @@ namespace WinphoneReader
                     
 
                     m_items[num] = new Button();
-                    m_items[num].Foreground = m_white;
+                    m_items[num].Foreground = white;
                     m_items[num].Click +=new RoutedEventHandler(OnBtnClick);
                     m_items[num].FontSize = 30;
                     m_items[num].Padding = new Thickness(0);

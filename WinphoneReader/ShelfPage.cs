@@ -64,13 +64,13 @@ namespace WinphoneReader
             MenuItem null_item = new MenuItem();
             MyMenu.Items.Add(null_item);
 
-            MenuItem miStopUpdate = new MenuItem() { Header = "查看摘要" };
-            miStopUpdate.Click += OnMenuAbstract_Click;
-            MyMenu.Items.Add(miStopUpdate);
+            MenuItem miAbstract = new MenuItem() { Header = "查看摘要" };
+            miAbstract.Click += OnMenuAbstract_Click;
+            MyMenu.Items.Add(miAbstract);
 
-            MenuItem miUpdate = new MenuItem() { Header = "查看目录" };
-            miUpdate.Click += OnMenuCatalog_Click;
-            MyMenu.Items.Add(miUpdate);
+            MenuItem miCatalog = new MenuItem() { Header = "查看目录" };
+            miCatalog.Click += OnMenuCatalog_Click;
+            MyMenu.Items.Add(miCatalog);
 
             MenuItem miRemove = new MenuItem() { Header = "删除" };
             miRemove.Click += OnMenuRemove_Click;
@@ -215,13 +215,13 @@ namespace WinphoneReader
         public void OnMenuRemove_Click(object sender, RoutedEventArgs e)
         {
             BookShelfItem bsitem = (BookShelfItem)MyMenu.DataContext;
-            StringBuilder test = new StringBuilder();
-            test.Append("确定要删除《").Append(bsitem.BookInfo().bookname).Append("》吗？");
+            StringBuilder text = new StringBuilder();
+            text.Append("确定要删除《").Append(bsitem.BookInfo().bookname).Append("》吗？");
 
             MessageBoxResult mbr;
             try
             {
-                mbr = MessageBox.Show(test.ToString(), "提示", MessageBoxButton.OKCancel);
+                mbr = MessageBox.Show(text.ToString(), "提示", MessageBoxButton.OKCancel);
             }
             catch(Exception)
             {
