@@ -124,7 +124,7 @@ namespace WinphoneReader
 			{
 				if (null == m_book_db)
 					return;
-				image = (ImageSource)m_book_db.getCoverImage();
+				image = m_book_db.getCoverImage();
 				if (null == image)
 					image = DataCache.getInstance().NoneBitmap;
 			}
@@ -132,7 +132,7 @@ namespace WinphoneReader
 			{
 				if (null == m_bookInfo)
 					return;
-				image = (ImageSource)m_bookInfo.getCoverImage();
+				image = m_bookInfo.getCoverImage();
 				if (null == image)
 					image = DataCache.getInstance().DownloadingBitmap;
 			}

@@ -222,7 +222,7 @@ namespace WinphoneReader
             double d;
             if (p.Y > m_slider.ActualHeight)
             {
-                d = m_slider.Maximum;;
+                d = m_slider.Maximum;
             }
             else
             {

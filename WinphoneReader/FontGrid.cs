@@ -237,7 +237,7 @@ namespace WinphoneReader
 
             if (null != FontSettingChanged)
             {
-                FontSettingChanged(m_fontSize, (FontFamily)FontInfoList[m_selectedFontFamily].Family, m_selectedFontWeight, m_lineSpace);
+                FontSettingChanged(m_fontSize, FontInfoList[m_selectedFontFamily].Family, m_selectedFontWeight, m_lineSpace);
             }
         }
 
@@ -250,7 +250,7 @@ namespace WinphoneReader
 
             if (null != FontSettingChanged)
             {
-                FontSettingChanged(m_fontSize, (FontFamily)FontInfoList[m_selectedFontFamily].Family, m_selectedFontWeight, m_lineSpace);
+                FontSettingChanged(m_fontSize, FontInfoList[m_selectedFontFamily].Family, m_selectedFontWeight, m_lineSpace);
             }
         }
 
@@ -268,7 +268,7 @@ namespace WinphoneReader
             textFontSize.Text = m_fontSize.ToString();
             if (null != FontSettingChanged)
             {
-                FontSettingChanged(m_fontSize, (FontFamily)FontInfoList[m_selectedFontFamily].Family, m_selectedFontWeight, m_lineSpace);
+                FontSettingChanged(m_fontSize, FontInfoList[m_selectedFontFamily].Family, m_selectedFontWeight, m_lineSpace);
             }
             return true;
         }
@@ -292,7 +292,7 @@ namespace WinphoneReader
             textFontSize.Text = m_fontSize.ToString();
             if (null != FontSettingChanged)
             {
-                FontSettingChanged(m_fontSize, (FontFamily)FontInfoList[m_selectedFontFamily].Family, m_selectedFontWeight, m_lineSpace);
+                FontSettingChanged(m_fontSize, FontInfoList[m_selectedFontFamily].Family, m_selectedFontWeight, m_lineSpace);
             }
             return true;
         }
@@ -316,7 +316,7 @@ namespace WinphoneReader
 
             if (null != FontSettingChanged)
             {
-                FontSettingChanged(m_fontSize, (FontFamily)FontInfoList[m_selectedFontFamily].Family, m_selectedFontWeight, m_lineSpace);
+                FontSettingChanged(m_fontSize, FontInfoList[m_selectedFontFamily].Family, m_selectedFontWeight, m_lineSpace);
             }
         }
 
@@ -334,7 +334,7 @@ namespace WinphoneReader
 
             if (null != FontSettingChanged)
             {
-                FontSettingChanged(m_fontSize, (FontFamily)FontInfoList[m_selectedFontFamily].Family, m_selectedFontWeight, m_lineSpace);
+                FontSettingChanged(m_fontSize, FontInfoList[m_selectedFontFamily].Family, m_selectedFontWeight, m_lineSpace);
             }
         }
 

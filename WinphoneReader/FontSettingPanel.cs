@@ -77,8 +77,7 @@ namespace WinphoneReader
 
         public void Show(int panelIndex)
         {
-            bool b = m_panelIndex == panelIndex;
-            if (b)
+            if (m_panelIndex == panelIndex)
                 return;
 
             if (-1 != m_panelIndex)
@@ -86,32 +85,28 @@ namespace WinphoneReader
             
             m_panelIndex = panelIndex;
         
-            b = (0 == m_panelIndex);
-            if (b)
+            if (0 == m_panelIndex)
             {
                 this.Content = m_fontGrid;
                 this.Visibility = Visibility.Visible;
                 return;
             }
      
-            b = (1 == m_panelIndex);
-            if (b)
+            if (1 == m_panelIndex)
             {
                 this.Content = m_skinGrid;
                 this.Visibility = Visibility.Visible;
                 return;
             }
            
-            b = (2 == m_panelIndex);
-            if (b)
+            if (2 == m_panelIndex)
             {
                 this.Content = m_lightGrid;
                 this.Visibility = Visibility.Visible;
                 return;
             }
 
-            b = (3 == m_panelIndex);
-            if (b)
+            if (3 == m_panelIndex)
             {
                 this.Content = m_otherSettingGrid;
                 this.Visibility = Visibility.Visible;

@@ -73,7 +73,7 @@ namespace WinphoneReader
         {
             m_lightvalue = (int)e.NewValue;
             if (null != LightSettingChanged)
-                LightSettingChanged((int)m_lightvalue);
+                LightSettingChanged(m_lightvalue);
         }
     }
 }

@@ -62,7 +62,7 @@ namespace WinphoneReader
             FlipTypeList.Add("平铺");
 
             panelFliptypes.Orientation = Orientation.Horizontal;
-            ((ContentControl)scrollFliptypes).Content = panelFliptypes;
+            scrollFliptypes.Content = panelFliptypes;
 
             for (int i = 0; i < 2; i++)
             {

@@ -19,7 +19,7 @@ namespace WinphoneReader
         public RankViewPage()
         {
             InitializeComponent();
-            m_findlist = new FindBookList((PhoneApplicationPage)this);
+            m_findlist = new FindBookList(this);
             ContentPanel.Children.Add(m_findlist);
             this.TypeIndex = -1;
         }
@@ -42,8 +42,7 @@ namespace WinphoneReader
                 return;
             }
 
-            bool b = (index == TypeIndex);
-            if (b)
+            if (index == TypeIndex)
             {
                 base.OnNavigatedTo(e);
                 return;
@@ -53,8 +52,7 @@ namespace WinphoneReader
             this.TypeIndex = index;
             this.m_findlist.ClearBooks();
 
-            b = (0 == TypeIndex);
-            if (b)
+            if (0 == TypeIndex)
                 bookutility.DataCache.getInstance().getRankNew();
             else
                 bookutility.DataCache.getInstance().getRankHot(bookutility.DataCache.rankhotnames[TypeIndex].categoryid);
@@ -115,15 +113,13 @@ namespace WinphoneReader
 
         private void buttonRefresh_Click(object sender, RoutedEventArgs e)
         {
-            bool b = (TypeIndex < 0);
-            if (b)
+            if (TypeIndex < 0)
                 return;
 
             ((App)(Application.Current)).Pop_Progress.Show(LayoutRoot, "正在加载...", 0);
             this.m_findlist.ClearBooks();
 
-            b = (0 == TypeIndex);
-            if (b)
+            if (0 == TypeIndex)
                 bookutility.DataCache.getInstance().getRankNew();
             else
                 bookutility.DataCache.getInstance().getRankHot(bookutility.DataCache.rankhotnames[TypeIndex].categoryid);

@@ -142,7 +142,7 @@ namespace WinphoneReader
         public void SetLightValue(int value)//设置亮度
         {
             int ret = Math.Max(0, 160 - value);
-            m_lightCover.Background = new SolidColorBrush(Color.FromArgb((byte)ret, (byte)0, (byte)0, (byte)0));
+            m_lightCover.Background = new SolidColorBrush(Color.FromArgb((byte)ret, 0, 0, 0));
         }
         public void MakePages(string strContent)//制作页面
         {

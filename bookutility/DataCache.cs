@@ -236,7 +236,7 @@ namespace bookutility
                 {
                     int length = (int)stream.Length;
                     coverdata = new Byte[length];
-                    int haveloaded = (int)stream.Read(coverdata, 0, length);
+                    int haveloaded = stream.Read(coverdata, 0, length);
                     if (length != haveloaded) coverdata = null;
                 }
             }
@@ -413,7 +413,7 @@ namespace bookutility
 
         public bool isSearchOver()
         {
-            return m_webfunc.getSearchPageNum() < TotalPageCount ? false : true;
+            return m_webfunc.getSearchPageNum() >= TotalPageCount;
         }
 
         // 搜索小说(取得小说详情)

@@ -30,7 +30,7 @@ namespace bookutility
 		{
 			m_page = page;
 			m_listshelf = listshelf;
-			this.Height = (double)m_listshelf.RowHeight;
+			this.Height = m_listshelf.RowHeight;
 			this.ManipulationStarted += new System.EventHandler<System.Windows.Input.ManipulationStartedEventArgs>(OnManipulationStarted);
 			this.ManipulationDelta += new System.EventHandler<System.Windows.Input.ManipulationDeltaEventArgs>(OnManipulationDelta);
 			this.HasDownIcon = false;
@@ -38,7 +38,6 @@ namespace bookutility
 		}
 		private void OnMouseLeftButtonUp(object sender, System.Windows.Input.MouseButtonEventArgs e)
 		{
-			Grid g = (Grid)sender;
 			this.MouseLeftButtonUp -= new System.Windows.Input.MouseButtonEventHandler(OnMouseLeftButtonUp);
 			if(null != m_page)
 			{

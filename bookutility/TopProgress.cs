@@ -68,7 +68,7 @@ namespace bookutility
 
             if (timeout > 0)
             {
-                m_story.Duration = new Duration(new TimeSpan((uint)timeout * TimeSpan.TicksPerSecond));
+                m_story.Duration = new Duration(new TimeSpan(timeout * TimeSpan.TicksPerSecond));
                 m_story.Begin();
             }
             else m_story.Stop();
