@@ -25,8 +25,8 @@ namespace WinphoneReader
         {
             m_shelf = shelf;
 
-            this.Height = 182;
-            this.Width = 139;
+            this.Height = IconShelf.RowHeight;
+            this.Width = IconShelf.ColumnWidth;
 
             this.Background = new SolidColorBrush(Colors.Transparent);
             this.HorizontalAlignment = HorizontalAlignment.Left;

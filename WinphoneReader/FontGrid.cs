@@ -188,7 +188,7 @@ namespace WinphoneReader
             panelWeights.Orientation = System.Windows.Controls.Orientation.Horizontal;
             scrollWeights.Content = panelWeights;
 
-            for (int i = 0; i < 2; i++)
+            for (int i = 0; i < WeightInfoList.Count; i++)
             {
                 Border itemBorder = new Border();
                 itemBorder.BorderThickness = new Thickness(3);

@@ -64,7 +64,7 @@ namespace WinphoneReader
             panelFliptypes.Orientation = Orientation.Horizontal;
             scrollFliptypes.Content = panelFliptypes;
 
-            for (int i = 0; i < 2; i++)
+            for (int i = 0; i < FlipTypeList.Count; i++)
             {
                 Border border = new Border();
                 border.BorderThickness = new Thickness(3);

@@ -96,7 +96,7 @@ namespace WinphoneReader
                     Grid.SetColumn(m_items[i][j], j);
 
                     index++;
-                    if (index >= 11)
+                    if (index >= DataCache.RANK_ALL_COUNT)
                         return;
                 }
             }
