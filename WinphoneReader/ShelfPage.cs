@@ -357,8 +357,6 @@ namespace WinphoneReader
             }
         }
 
-        // ***************************************
-        // 新增
         private void InitializeIconShelf()
         {
             if(null == m_icon_shelf)
