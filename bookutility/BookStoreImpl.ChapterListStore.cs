@@ -11,12 +11,12 @@ namespace bookutility
     {
         public sealed class ChapterListFileInfo
         {
-            const int PerFileChapterInfoFiLoCount = 100;
+            const int PerFileChapterInfoCount = 100;
             public int index { get; set; }
             public int count { get; set; }
             public int getFree()
             {
-                int cc = PerFileChapterInfoFiLoCount - count;
+                int cc = PerFileChapterInfoCount - count;
                 if (cc < 0)
                     cc = 0;
                 return cc;
