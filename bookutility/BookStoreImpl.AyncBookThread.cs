@@ -120,6 +120,7 @@ namespace bookutility
             static List<int> s_removingbookids = new List<int>();
             static void addRemovingBookIDS(int id)
             {
+                loadRemovingBookIDS();
                 s_removingbookids.Add(id);
                 Stream filestream = FileIO.openRemovingBookidsFileWrite();
                 if (null == filestream)
@@ -159,8 +160,8 @@ namespace bookutility
                 {
                     DataContractSerializer ser = new DataContractSerializer(typeof(List<int>));
                     Object o = ser.ReadObject(filestream);
-                    s_removingbookids.AddRange((List<int>)o);
-                    return s_removingbookids;
+                    s_removingbookids = (List<int>)o;
+                    return new List<int>(s_removingbookids);
                 }
                 finally
                 {
@@ -191,7 +192,7 @@ namespace bookutility
                 }
                 catch (Exception e)
                 {
-
+                    return;
                 }
                 try
                 {

@@ -154,7 +154,7 @@ namespace bookutility
                 }
                 catch (Exception e)
                 {
-
+                    throw;
                 }
             }
 

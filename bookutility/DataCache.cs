@@ -75,6 +75,7 @@ namespace bookutility
             }
             else
             {
+                m_story.Stop();
                 m_bar.Visibility = System.Windows.Visibility.Visible;
                 m_msg.Foreground = new SolidColorBrush(Colors.Green);
             }

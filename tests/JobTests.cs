@@ -1,7 +1,10 @@
 // 工作 J2-J15：像用户那样在替身手机上操作应用，看屏幕、托盘、消息框、书架存储与设置
 using System.Collections.Generic;
+using System.IO;
+using System.IO.IsolatedStorage;
 using System.Linq;
 using System.Reflection;
+using System.Runtime.Serialization;
 using bookutility;
 using WindowsPhone;
 using WinphoneReader;
@@ -101,10 +104,17 @@ namespace Tests
             Assert.Equal("确定要删除《诛仙》吗？", PhoneHost.Messages.Last());
             Assert.True(BookStore.getInstance().isBookExistig(1001));
 
+            // 上次没删完就退出了的书：目录已改名，书号记在 removingbookids 里；书架的线程还没起来时删书，两本都删掉
+            Phone.Flush();
+            IsolatedStorageFile isf = IsolatedStorageFile.GetUserStoreForApplication();
+            isf.CreateDirectory("books/book1000mvb");
+            using (Stream s = isf.OpenFile("books/removingbookids", FileMode.Create))
+                new DataContractSerializer(typeof(List<int>)).WriteObject(s, new List<int> { 1000 });
             Phone.Do("hold 诛仙", "tap 删除");
             Assert.False(BookStore.getInstance().isBookExistig(1001));
             Assert.DoesNotContain("<stat_new.png>  诛仙", Phone.Screen);
             Assert.Equal("已成功删除《诛仙》", Phone.Tray);
+            Phone.Until(() => !isf.DirectoryExists("books/book1000mvb") && !isf.DirectoryExists("books/book1001mvb"));
         }
 
         [Fact]
