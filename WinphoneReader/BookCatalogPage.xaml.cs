@@ -73,7 +73,7 @@ namespace WinphoneReader
 
             LayoutRoot.Children.Add(m_countText);
 
-            m_slider.Orientation = Orientation.Horizontal;
+            m_slider.Orientation = Orientation.Vertical;
             m_slider.Width = 50;
             m_slider.Margin = new Thickness(0, 70, 0, 5);
             m_slider.HorizontalAlignment = HorizontalAlignment.Right;

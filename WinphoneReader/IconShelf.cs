@@ -119,10 +119,10 @@ namespace WinphoneReader
         public void addSampleBook()
         {
             BookStore.BookView book = new BookStore.BookView();
-            book.bookid = Items.Count;
-            book.bookname = "书名" + Items.Count;
-            book.author = "作者" + Items.Count;
-            book.category = "分类" + Items.Count;
+            book.bookid = m_bookcount;
+            book.bookname = "书名" + m_bookcount;
+            book.author = "作者" + m_bookcount;
+            book.category = "分类" + m_bookcount;
             this.addBookByInfo(book);
         }
         public void addBookByInfo(BookStore.BookView bookinfo)

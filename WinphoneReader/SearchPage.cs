@@ -158,7 +158,7 @@ namespace WinphoneReader
                 return;
 
             StringBuilder builder = new StringBuilder();
-            builder.Append("/FindBookPage.xaml?keyword=").Append(m_page.keywordText.Text);
+            builder.Append("/FindBookPage.xaml?keyword=").Append(Uri.EscapeDataString(m_page.keywordText.Text));
 
             m_page.Top_Progress.RestoreLastText();
             m_page.NavigationService.Navigate(new Uri(builder.ToString(), UriKind.Relative));
@@ -175,7 +175,7 @@ namespace WinphoneReader
                     return;
 
                 StringBuilder builder = new StringBuilder();
-                builder.Append("/FindBookPage.xaml?keyword=").Append(m_page.keywordText.Text);
+                builder.Append("/FindBookPage.xaml?keyword=").Append(Uri.EscapeDataString(m_page.keywordText.Text));
 
                 m_page.Top_Progress.RestoreLastText();
                 m_page.NavigationService.Navigate(new Uri(builder.ToString(), UriKind.Relative));

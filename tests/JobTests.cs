@@ -248,6 +248,8 @@ namespace Tests
             Assert.Equal("无符合条件的结果！", PhoneHost.Messages.Single());
             Phone.Do("back", "type keywordText  ", "tap buttonSearch");
             Assert.IsType<MainPage>(PhoneHost.Page);
+            Phone.Do("type keywordText 50%&1", "tap buttonSearch");
+            Assert.Contains("[keywordText: 50%&1_]", Phone.Screen);
         }
 
         [Fact]
